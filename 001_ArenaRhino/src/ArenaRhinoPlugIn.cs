@@ -20,10 +20,7 @@ using Rhino.UI.Gumball;
 
 using RhinoWindows.Controls;
 
-using Arena4D.ArenaScript;
-using Arena4D.IO;
 using ArenaCommon.api;
-using ArenaCommon.log;
 using ArenaCommon.plugin;
 using ArenaRhino;
 

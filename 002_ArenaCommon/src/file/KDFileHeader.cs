@@ -71,9 +71,8 @@ namespace ArenaCommon.file
                 }
                 POINT_COUNT = reader.ReadInt64();
 
-                // This overrides the 80 set just above, so every file older than version 16 ends
-                // up with a 20 byte header length.
-                if (VERSION < 16)
+                // Versions 10 to 15 have the 20 byte header; older ones keep the 80 set above.
+                if (VERSION >= 10 && VERSION < 16)
                 {
                     HEADER_BYTE_LENGTH = HEADER_BYTE_LENGTH_010;
                 }

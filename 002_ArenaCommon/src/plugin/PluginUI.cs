@@ -1,9 +1,6 @@
 using ArenaCommon.api;
-using ArenaCommon.extensions;
-using ArenaCommon.helpers.error;
 using ArenaCommon.license;
 using ArenaCommon.sdk;
-using ArenaCommon.utilities.logger;
 using OpenTK;
 using System;
 using System.Collections.Generic;
@@ -874,7 +871,7 @@ namespace ArenaCommon.plugin
                     if (slice.getCurveSlice())
                     {
 
-                        int curveID = slice.getCurveID();
+                        Guid curveID = slice.getCurveID();
 
                         manager.sliceFollowCurve(false);
 
@@ -913,7 +910,7 @@ namespace ArenaCommon.plugin
                     if (slice.getCurveSlice())
                     {
 
-                        int curveID = slice.getCurveID();
+                        Guid curveID = slice.getCurveID();
 
                         manager.sliceFollowCurve(true);
 
