@@ -141,12 +141,12 @@ namespace ArenaCommon.file
             // written.
             outputFile.Position += 25;
 
-            // Stores the years since 2000 together with the day of the year.
-            short year = (short)(DateTime.Today.Year - 2000);
-            bw.Write(year);
-
+            // The creation day of the year comes first, then the year.
             short dayOfYear = (short)DateTime.Today.DayOfYear;
             bw.Write(dayOfYear);
+
+            short year = (short)DateTime.Today.Year;
+            bw.Write(year);
 
             short size = 227;
             bw.Write(size);
@@ -180,12 +180,13 @@ namespace ArenaCommon.file
             bw.Write(offset[1]);
             bw.Write(offset[2]);
 
-            bw.Write(bounds[0]);
-            bw.Write(bounds[1]);
-            bw.Write(bounds[2]);
+            // Max and min of each axis in turn: max x, min x, max y, min y, max z, min z.
             bw.Write(bounds[3]);
+            bw.Write(bounds[0]);
             bw.Write(bounds[4]);
+            bw.Write(bounds[1]);
             bw.Write(bounds[5]);
+            bw.Write(bounds[2]);
         }
     }
 }
