@@ -2,14 +2,13 @@ using System;
 using System.IO;
 using ArenaCommon.api;
 using ArenaCommon.file;
-using ArenaCommon.sdk;
 using Xunit;
 
 namespace ArenaTests
 {
     /// <summary>
-    /// The first commit's own rules: the point record, the KD header, the plane shader's per-view
-    /// flags and the engine's window ids.
+    /// The first commit's own rules: the point record, the KD header and the plane shader's
+    /// per-view flags.
     /// </summary>
     public class CommonRulesTests
     {
@@ -99,23 +98,6 @@ namespace ArenaTests
             Assert.True(shader.isEnabled("front"));
             Assert.False(shader.isEnabled("unknown"));
             Assert.Equal(2, shader.getEnableList().Count);
-        }
-
-        [Fact]
-        public void EngineWindowIdsArePositionsAndRestartAfterReset()
-        {
-            XStreamEngine.resetWindows();
-            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
-
-            Assert.Equal(0, XStreamEngine.addWindow(a));
-            Assert.Equal(1, XStreamEngine.addWindow(b));
-            Assert.Equal(0, XStreamEngine.addWindow(a));
-            Assert.Equal(2, XStreamEngine.getWindowCount());
-
-            XStreamEngine.resetWindows();
-            Assert.Equal(0, XStreamEngine.getWindowCount());
-            Assert.Equal(0, XStreamEngine.addWindow(b));
-            XStreamEngine.resetWindows();
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ArenaCommon.api;
+using Rhino;
 using Rhino.Display;
 using Rhino.FileIO;
 using Rhino.Geometry;
@@ -10,12 +11,12 @@ using Xunit;
 namespace ArenaTests
 {
     /// <summary>
-    /// Settings saved into a document and loaded back, and the jobs that move the views.
+    /// Settings saved with a document and opened again, and the jobs that move the views.
     /// </summary>
     public class DocumentAndViewTests : TestScene
     {
         [Fact]
-        public void SettingsSavedIntoADocumentLoadIntoAResetManager()
+        public void SettingsSavedWithADocumentComeBackWhenItIsOpened()
         {
             PointCloudObject cloud = manager.loadPointCloud(writeCloud("kept.pts", grid(0)));
             cloud.setPointSize(4);
@@ -31,22 +32,21 @@ namespace ArenaTests
             clip.getScreenPoints().Add(new System.Drawing.Point(3, 4));
             clip.setViewMatrix(Enumerable.Range(0, 16).Select(i => (double)i).ToArray());
             manager.getClips().Add(clip);
-            manager.addClipGroup().getClips().Add(clip);
+            Clip removed = new Clip(true);
+            manager.getClips().Add(removed);
+            ClipGroup group = manager.addClipGroup();
+            group.getClips().Add(clip);
+            group.getClips().Add(removed);
+            manager.removeClip(removed);
             manager.addViewpoint();
             manager.getPlaneShader().Distance = 42;
             manager.enablePlaneShader(true, false);
             manager.setLightingMode(1);
 
-            MemoryStream stream = new MemoryStream();
-            manager.saveSettings(new BinaryArchiveWriter(stream));
-            manager.reset();
-            Assert.Empty(manager.getPointCloudsObjects());
-            Assert.Empty(manager.getSlices());
-            Assert.Equal(10, manager.getPlaneShader().Distance);
-
+            string file = Path.Combine(folder, "model.3dm");
+            Assert.True(doc.WriteFile(file, new FileWriteOptions { IncludeHistory = true }));
             File.Delete(gone);
-            stream.Position = 0;
-            manager.loadSettings(new BinaryArchiveReader(stream));
+            RhinoDoc.OpenFile(file);
 
             PointCloudObject loaded = manager.getPointCloudsObjects().Single();
             Assert.Equal(Path.Combine(folder, "kept.pts"), loaded.getFileLocation());

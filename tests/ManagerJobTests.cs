@@ -7,6 +7,7 @@ using ArenaCommon.sdk;
 using ArenaRhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Rhino.Input.Custom;
 using Xunit;
 
 namespace ArenaTests
@@ -54,19 +55,22 @@ namespace ArenaTests
         }
 
         [Fact]
-        public void PositioningASliceMovesItsPlaneAndViewAndAWidthPointSetsTwiceItsDistance()
+        public void PickingASlicePositionMovesItsPlaneAndViewAndAWidthPickSetsTwiceItsDistance()
         {
             Slice slice = manager.addSlice(false);
             slice.setAttachConstructionPlane(true);
 
-            manager.positionSlice(new double[] { 1, 2, 3 });
+            GetPoint.QueuePick(new Point3d(1, 2, 3));
+            script.PositionSlice(false);
 
             Assert.Equal(new double[] { 1, 2, 3 }, slice.getOrigin());
             Assert.Equal(new Point3d(1, 2, 3).ToString(), top.ActiveViewport.ConstructionPlane().Origin.ToString());
             Assert.Equal(1, Math.Abs(top.ActiveViewport.ConstructionPlane().Normal.Z), 9);
             Assert.Equal(new Point3d(1, 2, 3).ToString(), top.ActiveViewport.CameraTarget.ToString());
 
-            manager.positionSlice(new double[] { 0, 0, 0 }, new double[] { 5, 5, 2 });
+            GetPoint.QueuePick(new Point3d(0, 0, 0));
+            GetPoint.QueuePick(new Point3d(5, 5, 2));
+            script.PositionSlice(true);
 
             Assert.Equal(4, slice.getWidth(), 9);
             Assert.Equal(new double[] { 0, 0, 0 }, slice.getOrigin());

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using ArenaCommon.api;
 using ArenaCommon.sdk;
-using ArenaRhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Input.Custom;
@@ -13,7 +12,8 @@ using Xunit;
 namespace ArenaTests
 {
     /// <summary>
-    /// Clicks in a viewport: a clip polygon, a two-point slice and a slice along a curve.
+    /// Clicks in a viewport, taken by the display conduit's mouse callbacks: a clip polygon, a
+    /// two-point slice and a slice along a curve.
     /// </summary>
     public class MouseTests : TestScene
     {
@@ -25,30 +25,27 @@ namespace ArenaTests
         }
 
         [Fact]
-        public void ClicksDrawAClipPolygonAndTheRightClickSelectsInsideIt()
+        public void ClicksDrawTheScriptsClipPolygonAndTheRightClickSelectsOutsideIt()
         {
-            manager.loadPointCloud(writeCloud("grid.pts", grid(0)));
-            ClipMouseCallback callback = new ClipMouseCallback(manager);
-            Clip clip = new Clip(true);
-            clip.setInvert(false);
-            callback.setClip(clip);
-            callback.Enabled = true;
-            try
-            {
-                click(MouseButtons.Left, -5, -5);
-                click(MouseButtons.Left, 15, -5);
-                click(MouseButtons.Left, 15, 5);
-                click(MouseButtons.Right, -5, 5);
-            }
-            finally
-            {
-                callback.Enabled = false;
-            }
+            script.OpenPointCloud(writeCloud("grid.pts", grid(0)), 1, 100, 0);
+            script.AddClip();
+            Clip clip = manager.getClips().Single();
 
-            Assert.Null(callback.getClip());
+            click(MouseButtons.Left, -5, -5);
+            click(MouseButtons.Left, 15, -5);
+            click(MouseButtons.Left, 15, 5);
+            click(MouseButtons.Right, -5, 5);
+            MouseCallback.SendMouseUp(new MouseCallbackEventArgs(top, MouseButtons.Right, toScreen(top, -5, 5, 0)));
+
             Assert.Equal("Top", clip.getView());
             Assert.Equal(5, clip.getScreenPoints().Count);
-            Assert.Equal(2, XStreamEngine.getSelectedPointsCount(false));
+            Assert.Equal(7, XStreamEngine.getSelectedPointsCount(false));
+
+            // The clip is processed: a later click is Rhino's again.
+            MouseCallbackEventArgs later = new MouseCallbackEventArgs(top, MouseButtons.Left, toScreen(top, 0, 0, 0));
+            MouseCallback.SendMouseDown(later);
+            Assert.False(later.Cancel);
+            Assert.Equal(5, clip.getScreenPoints().Count);
         }
 
         [Fact]
@@ -59,7 +56,7 @@ namespace ArenaTests
             GetPoint.QueuePick(new Point3d(0, 0, 0));
             GetPoint.QueuePick(new Point3d(4, 2, 0));
 
-            new SliceMouseCallback(manager).doTwoPointSlice();
+            manager.doTwoPointSlice();
 
             Assert.True(slice.isTwoPointConfigured());
             Assert.Equal(new double[] { 2, 1, 0 }, slice.getOrigin());
@@ -76,7 +73,7 @@ namespace ArenaTests
             slice.setStep(2);
             GetObject.QueuePick(new ObjRef(curveID, new Point3d(3, 0, 0)));
 
-            new SliceMouseCallback(manager).alignToCurve();
+            manager.alignViewToCurve();
 
             Assert.True(slice.getCurveSlice());
             Assert.Equal(curveID, slice.getCurveID());

@@ -1,23 +1,25 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using ArenaCommon.api;
 using ArenaCommon.plugin;
-using ArenaRhino;
 using Xunit;
 
 namespace ArenaTests
 {
     /// <summary>
-    /// The point server listing and the new-version check, against a small HTTP server on this
-    /// machine.
+    /// Point streams and the new-version check, against a small HTTP server on this machine.
     /// </summary>
-    public class NetworkTests : IDisposable
+    public class NetworkTests : TestScene
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly string address;
-        private string body = "";
+        private readonly Dictionary<string, string> bodies = new Dictionary<string, string>();
         private string requestedPath;
 
         private static int freePort()
@@ -42,7 +44,9 @@ namespace ArenaTests
                     {
                         HttpListenerContext context = listener.GetContext();
                         requestedPath = context.Request.Url.AbsolutePath;
-                        byte[] bytes = Encoding.UTF8.GetBytes(body);
+                        string body;
+                        bodies.TryGetValue(requestedPath, out body);
+                        byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         context.Response.Close();
                     }
@@ -54,39 +58,52 @@ namespace ArenaTests
             }) { IsBackground = true }.Start();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             listener.Close();
             Environment.SetEnvironmentVariable(VersionChecker.SERVER_SETTING, null);
+            base.Dispose();
         }
 
         [Fact]
-        public void PointServerGivesTheBodyAndThrowsForAServerThatIsNotThere()
+        public void APointServerListsItsCloudsAndTheScriptOpensOneFromItsAddress()
         {
-            body = "{\"PointClouds\":{\"/scan1\":{}}}";
+            bodies["/"] = "{\"PointClouds\":{\"/scan1\":{}}}";
+            bodies["/scan1"] = File.ReadAllText(writeCloud("scan1.pts", grid(3)));
 
-            Assert.Equal(body, new PointServer(address).getServerStringData("/clouds"));
-            Assert.Equal("/clouds", requestedPath);
-            Assert.ThrowsAny<WebException>(() => new PointServer("127.0.0.1:" + freePort()).getServerStringData(""));
+            Assert.Equal(bodies["/"], new PointServer(address).getServerStringData(""));
+            script.OpenPointCloud("http://" + address + "/scan1", 2, 100, 0);
+
+            PointCloudObject cloud = manager.getPointCloudsObjects().Single();
+            Assert.Equal(9, cloud.getPointCount());
+            Assert.Equal(new double[] { -10, -10, 3, 10, 10, 3 }, cloud.getExtents());
+
+            string dead = "127.0.0.1:" + freePort();
+            Assert.ThrowsAny<WebException>(() => new PointServer(dead).getServerStringData(""));
+            script.OpenPointCloud("http://" + dead + "/scan1", 2, 100, 0);
+            script.OpenPointCloud("http://" + address + "/missing", 2, 100, 0);
+            Assert.Single(manager.getPointCloudsObjects());
         }
 
         [Fact]
         public void VersionCheckIsTrueOnlyForANewerVersionFromAServerThatAnswers()
         {
-            RhinoPluginManager manager = new RhinoPluginManager();
             Environment.SetEnvironmentVariable(VersionChecker.SERVER_SETTING, "http://" + address);
 
-            body = "2.1";
+            bodies["/rhino6"] = "2.1";
             Assert.True(VersionChecker.checkVersion(manager, "rhino6"));
             Assert.Equal("/rhino6", requestedPath);
 
-            body = "2.0";
+            bodies["/rhino6"] = "2.0";
             Assert.False(VersionChecker.checkVersion(manager, "rhino6"));
-            body = "no version";
+            bodies["/rhino6"] = "no version";
             Assert.False(VersionChecker.checkVersion(manager, "rhino6"));
 
-            Environment.SetEnvironmentVariable(VersionChecker.SERVER_SETTING, "http://127.0.0.1:" + freePort());
-            Assert.False(VersionChecker.checkVersion(manager, "rhino6"));
+            foreach (string server in new[] { "http://127.0.0.1:" + freePort(), address, "ftp://" + address })
+            {
+                Environment.SetEnvironmentVariable(VersionChecker.SERVER_SETTING, server);
+                Assert.False(VersionChecker.checkVersion(manager, "rhino6"));
+            }
         }
     }
 }

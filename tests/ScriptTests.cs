@@ -1,24 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using ArenaCommon.api;
 using ArenaCommon.sdk;
-using ArenaRhino;
+using Rhino.UI;
 using Xunit;
 
 namespace ArenaTests
 {
     /// <summary>
-    /// The script object's methods that don't go through the display conduit.
+    /// The script object's methods.
     /// </summary>
     public class ScriptTests : TestScene
     {
-        private readonly ArenaScript script;
         private readonly List<bool> refreshes = new List<bool>();
 
         public ScriptTests()
         {
-            script = new ArenaScript(manager);
             manager.refreshCurrentUIValues = tables => refreshes.Add(tables);
         }
 
@@ -76,6 +76,33 @@ namespace ArenaTests
             doc.Views.ActiveView = top;
             script.SetActiveSliceByView();
             Assert.Same(slice, manager.getSelectedSlice());
+
+            Slice front = manager.getSlices()[1];
+            manager.removeSlice(slice);
+            Assert.Same(front, manager.getSelectedSlice());
+            manager.removeSlice(front);
+            Assert.Null(manager.getSelectedSlice());
+        }
+
+        [Fact]
+        public void WithPointSnapOnAMouseMoveInTheActiveViewRedrawsIt()
+        {
+            // With the clouds hidden, the conduit's threads draw nothing.
+            script.SetPointCloudsVisible(false);
+            Thread.Sleep(500);
+            Cursor.Position = new System.Drawing.Point(100, 100);
+            MouseCallbackEventArgs move = new MouseCallbackEventArgs(top, MouseButtons.None, new System.Drawing.Point(100, 100));
+
+            script.SetPointSnap(true);
+            int redraws = top.RedrawCount;
+            MouseCallback.SendMouseMove(move);
+            Assert.Equal(redraws + 1, top.RedrawCount);
+
+            script.SetPointSnap(false);
+            redraws = top.RedrawCount;
+            MouseCallback.SendMouseMove(move);
+            Assert.Equal(redraws, top.RedrawCount);
+            Assert.Equal(new[] { false, false }, refreshes);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Rhino.PlugIns;
 using Xunit;
 
 // The engine keeps one selection for the whole process, so tests run one at a time.
@@ -17,14 +18,44 @@ using Xunit;
 namespace ArenaTests
 {
     /// <summary>
-    /// A Rhino document with the standard views (Top active), the plug-in's manager working on it,
-    /// and a folder for point files.
+    /// Rhino with the plug-in loaded from ArenaRhino.rhp, as Rhino loads it, once for every test
+    /// that uses it. Rhino quits when they are done, which stops the conduit's threads.
     /// </summary>
+    public class LoadedPlugIn : IDisposable
+    {
+        public LoadedPlugIn()
+        {
+            RhinoDoc.Create(null);
+            // The tests reference the plug-in's assembly, so Rhino's load finds it already loaded
+            // and the tests see the same manager.
+            Assert.NotNull(typeof(ArenaRhinoPlugIn).Assembly);
+            Guid id;
+            Assert.Equal(LoadPlugInResult.Success, PlugIn.LoadPlugIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ArenaRhino.rhp"), out id));
+            Assert.NotNull(ArenaRhinoPlugIn.Instance);
+        }
+
+        public void Dispose()
+        {
+            RhinoApp.Exit();
+        }
+    }
+
+    [CollectionDefinition("Rhino")]
+    public class RhinoCollection : ICollectionFixture<LoadedPlugIn>
+    {
+    }
+
+    /// <summary>
+    /// A new active Rhino document with the standard views (Top active), the loaded plug-in's
+    /// manager and script object, and a folder for point files.
+    /// </summary>
+    [Collection("Rhino")]
     public abstract class TestScene : IDisposable
     {
         protected readonly RhinoDoc doc;
         protected readonly RhinoView top;
-        protected readonly RhinoPluginManager manager;
+        protected readonly RhinoPluginManager manager = RhinoPluginManager.getInstance();
+        protected readonly ArenaScript script = (ArenaScript)ArenaRhinoPlugIn.Instance.GetPlugInObject();
         protected readonly string folder;
 
         protected TestScene()
@@ -32,8 +63,6 @@ namespace ArenaTests
             doc = RhinoDoc.Create(null);
             top = doc.Views.Find("Top", true);
             doc.Views.ActiveView = top;
-            manager = new RhinoPluginManager();
-            manager.setDocument(doc.RuntimeSerialNumber);
             folder = Path.Combine(Path.GetTempPath(), "arena-tests-" + Guid.NewGuid());
             Directory.CreateDirectory(folder);
         }
@@ -79,9 +108,10 @@ namespace ArenaTests
             return new System.Drawing.Point((int)Math.Round(point.X), (int)Math.Round(point.Y));
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             manager.reset();
+            manager.setPointCloudsVisible(true);
             XStreamEngine.clearSelectedPoints();
             Directory.Delete(folder, true);
         }

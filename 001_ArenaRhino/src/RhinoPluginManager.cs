@@ -27,7 +27,7 @@ namespace ArenaRhino
         private ArenaDisplayConduit conduit;
         private uint docSn;
 
-        internal RhinoPluginManager()
+        private RhinoPluginManager()
         {
         }
 

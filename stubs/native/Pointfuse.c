@@ -8,33 +8,24 @@
 #include <stdint.h>
 #include <stdio.h>
 
-static int64_t point_count;   /* points added since initPointFuse */
-
 int hasValidLicense(void)
 {
     return 0;
 }
 
-void abortProcessing(void)
-{
-    point_count = 0;
-}
-
 void initPointFuse(const char *cache_file)
 {
     (void)cache_file;
-    point_count = 0;
 }
 
 void addPoints(const double *vertexData, const uint8_t *colourData, int pointCount)
 {
     (void)vertexData;
     (void)colourData;
-    if (pointCount > 0)
-        point_count += pointCount;
+    (void)pointCount;
 }
 
-/* Consumes the added points and creates the output file, empty. */
+/* Creates the output file, empty. */
 void processPoints(const char *output_filename, const char *cache_directory, double resolution)
 {
     FILE *f;
@@ -43,5 +34,4 @@ void processPoints(const char *output_filename, const char *cache_directory, dou
     (void)resolution;
     if (output_filename && (f = fopen(output_filename, "w")))
         fclose(f);
-    point_count = 0;
 }

@@ -4,8 +4,9 @@
  *
  * This is a stand-in, not the real engine. It draws nothing, but the points a job
  * works on are real: clouds are read from PTS text files (the form PTSWriter.cs
- * writes), and bounds, headers, selection, picking and per-window point counts are
- * all computed from those points.
+ * writes), or for a network address from the body of a plain HTTP GET, and bounds,
+ * headers, selection, picking and per-window point counts are all computed from
+ * those points.
  *
  * One mutex guards all state: the plug-in calls in from a UI thread and two workers.
  */
@@ -18,6 +19,12 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <unistd.h>
+/* The engine exports a shutdown() of its own, so hide the socket one. */
+#define shutdown socket_shutdown
+#include <netdb.h>
+#include <sys/socket.h>
+#undef shutdown
 
 #define F_SELECTED 1
 #define F_HIDDEN   2
@@ -170,14 +177,13 @@ static int add_point(cloud_t *c, int64_t *cap, const double *v, int n)
 }
 
 /*
- * Reads a PTS file: a count line, then "x y z intensity r g b" (or "x y z") per
- * line, up to the count or EOF. Blank or malformed lines are skipped. A file whose
- * first line is already a point (3 or more numbers) is read to EOF.
- * Returns 0 with at least one point read, else -1.
+ * Reads PTS text from f, then closes it: a count line, then "x y z intensity r g b"
+ * (or "x y z") per line, up to the count or EOF. Blank or malformed lines are
+ * skipped. Text whose first line is already a point (3 or more numbers) is read to
+ * EOF. Returns 0 with at least one point read, else -1 (also when f is NULL).
  */
-static int load_pts(const char *path, cloud_t *c)
+static int load_pts(FILE *f, cloud_t *c)
 {
-    FILE *f = fopen(path, "r");
     char *line = NULL;
     size_t len = 0;
     int64_t cap = 0, want = -1, p;
@@ -231,6 +237,61 @@ done:
     if (!ok)
         free_cloud(c);
     return ok ? 0 : -1;
+}
+
+/* ---- helpers: network ---- */
+
+/*
+ * Sends a plain HTTP/1.0 GET for "http://host[:port][/path]" (port 80 and path "/"
+ * by default) and returns the connection read up to the body. Returns NULL when the
+ * server can't be reached or the status isn't 2xx.
+ */
+static FILE *http_get(const char *url)
+{
+    struct addrinfo hints, *res, *a;
+    char *host, *port, *req = NULL, *line = NULL;
+    const char *path;
+    size_t len = 0;
+    int fd = -1, n, status = 0;
+    FILE *f = NULL;
+
+    if (strncmp(url, "http://", 7))
+        return NULL;
+    url += 7;
+    path = url + strcspn(url, "/");
+    if (!(host = strndup(url, (size_t)(path - url))))
+        return NULL;
+    if ((port = strchr(host, ':')))
+        *port++ = '\0';
+    memset(&hints, 0, sizeof hints);
+    hints.ai_family = AF_UNSPEC;
+    hints.ai_socktype = SOCK_STREAM;
+    if (getaddrinfo(host, port ? port : "80", &hints, &res) == 0) {
+        for (a = res; a && fd < 0; a = a->ai_next)
+            if ((fd = socket(a->ai_family, a->ai_socktype, a->ai_protocol)) >= 0 &&
+                connect(fd, a->ai_addr, a->ai_addrlen) < 0) {
+                close(fd);
+                fd = -1;
+            }
+        freeaddrinfo(res);
+    }
+    if (fd >= 0 && (n = asprintf(&req, "GET %s HTTP/1.0\r\nHost: %.*s\r\n\r\n", *path ? path : "/",
+                                 (int)(path - url), url)) >= 0 &&
+        send(fd, req, (size_t)n, MSG_NOSIGNAL) == n)
+        f = fdopen(fd, "r");                    /* the answer is read through stdio */
+    if (!f && fd >= 0)
+        close(fd);
+    if (f && (getline(&line, &len, f) == -1 || sscanf(line, "HTTP/%*s %d", &status) != 1 ||
+              status < 200 || status > 299)) {
+        fclose(f);
+        f = NULL;
+    }
+    while (f && getline(&line, &len, f) != -1 && strcmp(line, "\r\n") && strcmp(line, "\n"))
+        ;                                       /* skip the header lines */
+    free(line);
+    free(req);
+    free(host);
+    return f;
 }
 
 /* ---- helpers: state (call with the lock held) ---- */
@@ -347,12 +408,6 @@ int initEngine(const char *licenseKey)
     return 0;
 }
 
-int setActiveEngine(int uid)
-{
-    (void)uid;
-    return 1;
-}
-
 void unregisterWindow(int window)
 {
     camera_t *cam;
@@ -376,13 +431,6 @@ int shutdown(void)
     return 1;
 }
 
-void reset(void)
-{
-    pthread_mutex_lock(&lock);
-    drop_all();
-    pthread_mutex_unlock(&lock);
-}
-
 /* ---- point clouds ---- */
 
 int loadPointCloud(const uint16_t *path, int network)
@@ -391,9 +439,9 @@ int loadPointCloud(const uint16_t *path, int network)
     char *p;
     int id = -1, rc;
 
-    if (!path || network || !(p = utf16_to_utf8(path)))
+    if (!path || !(p = utf16_to_utf8(path)))
         return -1;
-    rc = load_pts(p, &c);                       /* read outside the lock */
+    rc = load_pts(network ? http_get(p) : fopen(p, "r"), &c);   /* read outside the lock */
     free(p);
     if (rc < 0)
         return -1;
@@ -514,12 +562,8 @@ void setRenderCamera(int window, const double *viewMatrix, const double *project
     store_camera(window, viewMatrix, projectionMatrix, viewport_offscreen);
 }
 
-/*
- * Visits the visible points of enabled clouds inside the window's view volume.
- * Copies those with index from..from+count-1 when pos/col are given; returns how
- * many there are in all.
- */
-static int64_t window_points(int window, double *pos, unsigned char *col, int64_t from, int64_t count)
+/* Counts the visible points of enabled clouds inside the window's view volume. */
+static int64_t window_points(int window)
 {
     camera_t *cam = get_camera(window, 0);
     double pv[16];
@@ -533,13 +577,9 @@ static int64_t window_points(int window, double *pos, unsigned char *col, int64_
         cloud_t *c = &clouds[id];
         if (!usable(c))
             continue;
-        for (i = 0; i < c->n; i++) {
-            if ((c->flags[i] & F_HIDDEN) || !in_view(pv, c->xyz + 3 * i))
-                continue;
-            if (k >= from && k - from < count)
-                copy_point(c, i, pos, col, k - from);
-            k++;
-        }
+        for (i = 0; i < c->n; i++)
+            if (!(c->flags[i] & F_HIDDEN) && in_view(pv, c->xyz + 3 * i))
+                k++;
     }
     return k;
 }
@@ -549,18 +589,9 @@ int getWindowPointCount(int window)
     int64_t n;
 
     pthread_mutex_lock(&lock);
-    n = window_points(window, NULL, NULL, 0, 0);
+    n = window_points(window);
     pthread_mutex_unlock(&lock);
     return n > INT_MAX ? INT_MAX : (int)n;
-}
-
-void getWindowPoints(int window, double *positions, unsigned char *colours, int64_t from, int64_t count)
-{
-    if (from < 0 || count <= 0)
-        return;
-    pthread_mutex_lock(&lock);
-    window_points(window, positions, colours, from, count);
-    pthread_mutex_unlock(&lock);
 }
 
 /* ---- selection ---- */

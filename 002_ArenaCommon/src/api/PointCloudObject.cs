@@ -16,7 +16,7 @@ namespace ArenaCommon.api
         private KDFileHeader header = new KDFileHeader();
         private double[] extents = new double[6];
         private Boolean enabled = true;
-        private float quality = 1;
+        private float quality = 100;
         private int pointSize = 1;
         private int colourMode = 1;
         private Boolean smoothing = false;

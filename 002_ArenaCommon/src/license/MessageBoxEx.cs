@@ -1,5 +1,3 @@
-using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace ArenaCommon.license
@@ -10,22 +8,11 @@ namespace ArenaCommon.license
     public class MessageBoxEx
     {
         /// <summary>
-        /// Shows the message until a button is pressed or timeout milliseconds have passed;
-        /// a message box that timed out answers Cancel.
+        /// Shows the message until OK is pressed or timeout milliseconds have passed; a message
+        /// box that timed out answers Cancel. Only the OK layout is shown, whatever buttons says.
         /// </summary>
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, int timeout)
         {
-            DialogResult[] results;
-            switch (buttons)
-            {
-                case MessageBoxButtons.OKCancel: results = new[] { DialogResult.OK, DialogResult.Cancel }; break;
-                case MessageBoxButtons.AbortRetryIgnore: results = new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore }; break;
-                case MessageBoxButtons.YesNoCancel: results = new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel }; break;
-                case MessageBoxButtons.YesNo: results = new[] { DialogResult.Yes, DialogResult.No }; break;
-                case MessageBoxButtons.RetryCancel: results = new[] { DialogResult.Retry, DialogResult.Cancel }; break;
-                default: results = new[] { DialogResult.OK }; break;
-            }
-
             using (Form form = new Form())
             using (Timer timer = new Timer())
             {
@@ -39,10 +26,7 @@ namespace ArenaCommon.license
                 form.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
                 FlowLayoutPanel buttonPanel = new FlowLayoutPanel() { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
-                for (int i = results.Length - 1; i >= 0; i--)
-                {
-                    buttonPanel.Controls.Add(new Button() { Text = results[i].ToString(), DialogResult = results[i] });
-                }
+                buttonPanel.Controls.Add(new Button() { Text = "OK", DialogResult = DialogResult.OK });
                 form.Controls.Add(new Label() { Text = text, AutoSize = true, Dock = DockStyle.Top, Padding = new Padding(12) });
                 form.Controls.Add(buttonPanel);
 

@@ -67,7 +67,7 @@ namespace ArenaCommon.plugin
         /// </summary>
         public PointCloudObject loadPointCloud(String path)
         {
-            int id = XStreamEngine.loadPointCloud(path, path.StartsWith("http://") || path.StartsWith("https://"));
+            int id = XStreamEngine.loadPointCloud(path, path.StartsWith("http://"));
             if (id < 0)
             {
                 return null;
@@ -138,12 +138,15 @@ namespace ArenaCommon.plugin
             selectedSlice = slice;
         }
 
+        /// <summary>
+        /// Removing the selected slice selects the last one left, or none when none are left.
+        /// </summary>
         public void removeSlice(Slice slice)
         {
             slices.Remove(slice);
             if (selectedSlice == slice)
             {
-                selectedSlice = null;
+                selectedSlice = slices.Count > 0 ? slices[slices.Count - 1] : null;
             }
         }
 
@@ -196,14 +199,25 @@ namespace ArenaCommon.plugin
             return clips;
         }
 
+        /// <summary>
+        /// A removed clip also leaves every clip group.
+        /// </summary>
         public void removeClip(Clip clip)
         {
             clips.Remove(clip);
+            foreach (ClipGroup clipGroup in clipGroups)
+            {
+                clipGroup.getClips().Remove(clip);
+            }
         }
 
         public void removeAllClips()
         {
             clips.Clear();
+            foreach (ClipGroup clipGroup in clipGroups)
+            {
+                clipGroup.getClips().Clear();
+            }
         }
 
         /// <summary>

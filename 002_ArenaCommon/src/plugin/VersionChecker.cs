@@ -15,7 +15,7 @@ namespace ArenaCommon.plugin
 
         /// <summary>
         /// True only when the server names a version newer than the manager's; false when it
-        /// can't be reached or answers nothing usable.
+        /// can't be asked (an unusable address too) or answers nothing usable.
         /// </summary>
         public static bool checkVersion(PluginManagerInterface manager, string app)
         {
@@ -41,7 +41,7 @@ namespace ArenaCommon.plugin
                     && Version.TryParse(manager.getVersion(), out currentVersion)
                     && newestVersion > currentVersion;
             }
-            catch (WebException)
+            catch (Exception)
             {
                 return false;
             }

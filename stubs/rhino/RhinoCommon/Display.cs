@@ -32,8 +32,6 @@ namespace Rhino.Display
         // The view sits at screen (0,0), so screen and client coordinates are the same.
         public System.Drawing.Point ScreenToClient(System.Drawing.Point screenPoint) { return screenPoint; }
         public Point2d ScreenToClient(Point2d screenPoint) { return screenPoint; }
-
-        public Rectangle ScreenRectangle { get { return ActiveViewport.Bounds; } }
     }
 
     public class RhinoPageView : RhinoView
@@ -145,35 +143,6 @@ namespace Rhino.Display
                 FixUp();
             }
             return true;
-        }
-
-        public void SetCameraTarget(Point3d targetLocation, bool updateCameraLocation)
-        {
-            lock (sync)
-            {
-                if (updateCameraLocation)
-                {
-                    location = location + (targetLocation - target);
-                    target = targetLocation;
-                    return;
-                }
-                Vector3d dir = targetLocation - location;
-                target = targetLocation;
-                if (dir.Unitize()) { direction = dir; FixUp(); }
-            }
-        }
-
-        public void SetCameraDirection(Vector3d cameraDirection, bool updateTargetLocation)
-        {
-            Vector3d dir = cameraDirection;
-            if (!dir.Unitize()) return;
-            lock (sync)
-            {
-                double d = TargetDistance;
-                direction = dir;
-                if (updateTargetLocation) target = location + d * dir;
-                FixUp();
-            }
         }
 
         public bool ChangeToParallelProjection(bool symmetricFrustum)

@@ -2,12 +2,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Rhino.Commands;
 using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
+using Rhino.FileIO;
 using Rhino.Geometry;
 using Rhino.PlugIns;
 
@@ -34,13 +36,23 @@ namespace Rhino
 
         public static void SetFocusToMainWindow() { MainWindowHasFocus = true; }
 
-        // Runs the registered command named by the script ("_Name" or "!Name" also work).
+        // Runs the registered command named by the script ("_Name" or "!Name" also work). A command
+        // that throws writes its error on the command line and fails; Rhino goes on.
         public static bool RunScript(string script, bool echo)
         {
             string name = (script ?? "").Trim().TrimStart('_', '!', ' ');
             Command command = Command.Find(name);
             if (command == null) return false;
-            return command.Run(RhinoDoc.ActiveDoc, RunMode.Interactive) == Result.Success;
+            try
+            {
+                return command.Run(RhinoDoc.ActiveDoc, RunMode.Interactive) == Result.Success;
+            }
+            catch (Exception ex)
+            {
+                while (ex.InnerException != null) ex = ex.InnerException;
+                WriteLine("Command " + command.EnglishName + " failed: " + ex.GetType().FullName + ": " + ex.Message);
+                return false;
+            }
         }
 
         // Closing first, then every loaded plug-in's OnShutdown, as when Rhino quits.
@@ -77,6 +89,44 @@ namespace Rhino
             doc.Views.ActiveView = doc.Views.Find("Perspective", true);
             lock (docs) docs[doc.RuntimeSerialNumber] = doc;
             activeDoc = doc;
+            return doc;
+        }
+
+        // Writes the data of each loaded plug-in that asks to write into the file: its id, then
+        // the length and bytes of what its WriteDocument wrote. A plug-in that wrote nothing has
+        // no data in the file.
+        public bool WriteFile(string path, FileWriteOptions options)
+        {
+            using (BinaryWriter file = new BinaryWriter(File.Create(path)))
+            {
+                foreach (PlugIn plugIn in PlugIn.Loaded())
+                {
+                    MemoryStream data = new MemoryStream();
+                    plugIn.Write(this, data, options);
+                    if (data.Length == 0) continue;
+                    file.Write(plugIn.GetType().GUID.ToByteArray());
+                    file.Write((int)data.Length);
+                    file.Write(data.ToArray());
+                }
+            }
+            return true;
+        }
+
+        // Opens the file as a new active document and hands each loaded plug-in whose data the
+        // file holds its own data.
+        public static RhinoDoc OpenFile(string path)
+        {
+            RhinoDoc doc = Create(null);
+            using (BinaryReader file = new BinaryReader(File.OpenRead(path)))
+            {
+                while (file.BaseStream.Position < file.BaseStream.Length)
+                {
+                    Guid id = new Guid(file.ReadBytes(16));
+                    byte[] data = file.ReadBytes(file.ReadInt32());
+                    PlugIn plugIn = PlugIn.Loaded().FirstOrDefault(p => p.GetType().GUID == id);
+                    if (plugIn != null) plugIn.Read(doc, new MemoryStream(data), new FileReadOptions());
+                }
+            }
             return doc;
         }
 

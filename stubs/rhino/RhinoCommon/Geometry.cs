@@ -78,13 +78,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool IsParallelTo(Vector3d other)
-        {
-            Vector3d a = this, b = other;
-            if (!a.Unitize() || !b.Unitize()) return false;
-            return Math.Abs(a * b) >= Math.Cos(Math.PI / 180.0);
-        }
-
         public static Vector3d XAxis { get { return new Vector3d(1, 0, 0); } }
         public static Vector3d YAxis { get { return new Vector3d(0, 1, 0); } }
         public static Vector3d ZAxis { get { return new Vector3d(0, 0, 1); } }
@@ -141,7 +134,6 @@ namespace Rhino.Geometry
             to = start + length * d;
         }
 
-        public Point3d From { get { return from; } set { from = value; } }
         public Point3d To { get { return to; } set { to = value; } }
 
         public bool Transform(Transform xform)

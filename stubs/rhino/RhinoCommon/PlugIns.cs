@@ -57,6 +57,16 @@ namespace Rhino.PlugIns
 
         internal void Shutdown() { OnShutdown(); }
 
+        internal void Write(RhinoDoc doc, Stream stream, FileWriteOptions options)
+        {
+            if (!ShouldCallWriteDocument(options)) return;
+            BinaryArchiveWriter archive = new BinaryArchiveWriter(stream);
+            WriteDocument(doc, archive, options);
+            archive.Flush();
+        }
+
+        internal void Read(RhinoDoc doc, Stream stream, FileReadOptions options) { ReadDocument(doc, new BinaryArchiveReader(stream), options); }
+
         internal static PlugIn[] Loaded() { lock (loaded) return loaded.ToArray(); }
 
         // What Rhino does with a .rhp: load the assembly, create its PlugIn and its commands, call OnLoad.

@@ -142,9 +142,19 @@ namespace Rhino.UI
 
         static MouseCallback[] Enabled_() { lock (enabled) return enabled.ToArray(); }
 
-        public static void SendMouseDown(MouseCallbackEventArgs e) { foreach (MouseCallback c in Enabled_()) c.OnMouseDown(e); }
-        public static void SendMouseMove(MouseCallbackEventArgs e) { foreach (MouseCallback c in Enabled_()) c.OnMouseMove(e); }
-        public static void SendMouseUp(MouseCallbackEventArgs e) { foreach (MouseCallback c in Enabled_()) c.OnMouseUp(e); }
+        // A callback that throws writes its error on the command line; the others still get the event.
+        static void Send(Action<MouseCallback> handler)
+        {
+            foreach (MouseCallback c in Enabled_())
+            {
+                try { handler(c); }
+                catch (Exception ex) { RhinoApp.WriteLine(c.GetType().Name + ": " + ex.GetType().FullName + ": " + ex.Message); }
+            }
+        }
+
+        public static void SendMouseDown(MouseCallbackEventArgs e) { Send(c => c.OnMouseDown(e)); }
+        public static void SendMouseMove(MouseCallbackEventArgs e) { Send(c => c.OnMouseMove(e)); }
+        public static void SendMouseUp(MouseCallbackEventArgs e) { Send(c => c.OnMouseUp(e)); }
     }
 }
 
