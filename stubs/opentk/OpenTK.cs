@@ -37,12 +37,10 @@ namespace OpenTK.Platform
 
     public static class Utilities
     {
-        sealed class WindowsWindowInfo : IWindowInfo
-        {
-            public IntPtr Handle;
-        }
+        sealed class WindowsWindowInfo : IWindowInfo { }
 
-        public static IWindowInfo CreateWindowsWindowInfo(IntPtr windowHandle) { return new WindowsWindowInfo { Handle = windowHandle }; }
+        // No context is made on the window, so its handle is not kept.
+        public static IWindowInfo CreateWindowsWindowInfo(IntPtr windowHandle) { return new WindowsWindowInfo(); }
     }
 }
 
