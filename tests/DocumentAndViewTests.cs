@@ -69,6 +69,12 @@ namespace ArenaTests
             Assert.Equal(42, manager.getPlaneShader().Distance);
             Assert.True(manager.getPlaneShader().isEnabled(top.ActiveViewportID.ToString()));
             Assert.Equal(1, manager.getLightingMode());
+
+            // Without history the settings are not saved, and opening that file keeps them.
+            string withoutHistory = Path.Combine(folder, "nohistory.3dm");
+            Assert.True(doc.WriteFile(withoutHistory, new FileWriteOptions()));
+            RhinoDoc.OpenFile(withoutHistory);
+            Assert.Same(loaded, manager.getPointCloudsObjects().Single());
         }
 
         [Fact]

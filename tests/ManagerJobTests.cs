@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ArenaCommon.api;
@@ -30,6 +32,24 @@ namespace ArenaTests
 
             Assert.Null(manager.loadPointCloud(Path.Combine(folder, "missing.pts")));
             Assert.Equal(new[] { cloud }, manager.getPointCloudsObjects());
+        }
+
+        [Fact]
+        public void CloudsAndSlicesChangeWhileTheConduitsLoadingThreadReadsThem()
+        {
+            // A read that meets a change throws on the loading thread, which ends the process.
+            string file = writeCloud("a.pts", grid(0));
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 500)
+            {
+                manager.addSlice(false);
+                manager.removeAllSlices();
+            }
+            while (watch.ElapsedMilliseconds < 1500)
+            {
+                manager.loadPointCloud(file);
+                manager.closeAllPointClouds();
+            }
         }
 
         [Fact]
@@ -158,13 +178,24 @@ namespace ArenaTests
         public void ExportToPtsWritesTheCountAndOneLinePerPointWithTheIntensityMapped()
         {
             List<KPoint> points = grid(0).Take(2).ToList();
+            points[0].x = -10.5;
             manager.loadPointCloud(writeCloud("a.pts", points));
             XStreamEngine.selectAllPoints();
             string file = Path.Combine(folder, "out.pts");
 
-            manager.exportPointCloud(manager.getPointCloudsObjects(), file);
+            // A decimal comma in the user's culture does not reach the file.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                manager.exportPointCloud(manager.getPointCloudsObjects(), file);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
-            Assert.Equal(new[] { "2", "-10 -10 0 -2032 0 0 0", "0 -10 0 -2016 10 20 25" }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "2", "-10.5 -10 0 -2032 0 0 0", "0 -10 0 -2016 10 20 25" }, File.ReadAllLines(file));
         }
 
         [Fact]

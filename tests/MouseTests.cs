@@ -84,6 +84,10 @@ namespace ArenaTests
             Assert.Equal(new double[] { 5, 0, 0 }, slice.getOrigin().Select(v => Math.Round(v, 9)));
             manager.sliceFollowCurve(false);
             Assert.Equal(new double[] { 3, 0, 0 }, slice.getOrigin().Select(v => Math.Round(v, 9)));
+
+            doc.Objects.Delete(curveID, true);
+            manager.sliceFollowCurve(true);
+            Assert.Equal(new double[] { 3, 0, 0 }, slice.getOrigin().Select(v => Math.Round(v, 9)));
         }
 
         private class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>

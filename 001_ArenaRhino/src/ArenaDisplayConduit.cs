@@ -224,6 +224,8 @@ namespace ArenaRhino
                     bool somethingLoaded = false;
 
                     int pointClouds = 0;
+                    // The lists are changed on Rhino's thread, which locks them while it does.
+                    lock (manager.getPointCloudsObjects())
                     foreach (PointCloudObject pc in manager.getPointCloudsObjects())
                     {
                         if (pc.isEnabled())
@@ -232,6 +234,7 @@ namespace ArenaRhino
                     // A change in the count of enabled clouds forces every view to reload even if
                     // its camera is unchanged. A slice being dragged has the same effect.
                     bool somethingTiling = pointClouds != prevPointClouds;
+                    lock (manager.getSlices())
                     foreach (Slice s in manager.getSlices())
                     {
                         if (s.isDragging())
@@ -277,6 +280,7 @@ namespace ArenaRhino
                                 // used.
                                 if (view.ActiveViewportID == RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID)
                                 {
+                                    lock (manager.getSlices())
                                     foreach (Slice s in manager.getSlices())
                                     {
                                         if (s.isEnabled() && (s.getViewID().Equals(view.ActiveViewportID) || (!view.ActiveViewport.IsParallelProjection && s.getApplyToPerspectiveView())))
@@ -679,6 +683,9 @@ namespace ArenaRhino
                                 deleteSnapPoint(e.RhinoDoc);
                                 pointGuid = e.RhinoDoc.Objects.AddPoint(point);
                                 dc.updateGuid(pointGuid);
+                                // Rhino snaps to locked objects for as long as the plug-in shows
+                                // its own snap point, which is locked during a click.
+                                ModelAidSettings.SnapToLocked = true;
 
                                 // The cross is 30 px across, a 15 px arm each way, drawn with a
                                 // line width of 15/10 = 1.5.
@@ -720,8 +727,6 @@ namespace ArenaRhino
             System.Drawing.Point cursorLoc = e.Viewport.ScreenToClient(Cursor.Position);
             
             bool notOnClip = false;
-            // Locks Rhino's snap for as long as the plug-in shows its own snap point.
-            ModelAidSettings.SnapToLocked = true;
 
             // update position of temp point to be drawn this cycle
             if (XStreamEngine.getClosestCursorPixel(cursorLoc.X, cursorLoc.Y, cursorPos, true))
@@ -793,14 +798,15 @@ namespace ArenaRhino
         /// <param name="doc"></param>
         public void deleteSnapPoint(RhinoDoc doc)
         {
-            // Errors from unlocking or deleting are swallowed. pointGuid is cleared only when the
-            // delete finishes.
+            // Errors from unlocking or deleting are swallowed. pointGuid is cleared, and Rhino's
+            // snapping to locked objects switched off, only when the delete finishes.
             try {
                 if (runThreads && !pointGuid.Equals(Guid.Empty) && doc != null && doc.Objects != null)
                 {
                     doc.Objects.Unlock(pointGuid, true);
                     doc.Objects.Delete(pointGuid, true);
                     pointGuid = Guid.Empty;
+                    ModelAidSettings.SnapToLocked = false;
                 }
             }catch(Exception) { }
         }
@@ -845,7 +851,9 @@ namespace ArenaRhino
             }
 	        protected override void OnMouseMove(MouseCallbackEventArgs e)
 	        {
-                RhinoDoc.ActiveDoc.Objects.Unlock(pg, true);
+                // The snap point stays locked while a button is held after mouse-down.
+                if (e.Button == MouseButtons.None)
+                    RhinoDoc.ActiveDoc.Objects.Unlock(pg, true);
                 if(snap && !dragging)
                 {
                     System.Drawing.Point loc = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ScreenToClient(Cursor.Position);

@@ -92,8 +92,9 @@ namespace ArenaRhino
             RhinoPluginManager.getInstance().shutdown();
         }
 
-        // Determine whether plugin attempts to serialize document settings to a 3dm file.
-        protected override bool ShouldCallWriteDocument(FileWriteOptions options) { return true; }
+        // Determine whether plugin attempts to serialize document settings to a 3dm file: only
+        // when WriteDocument writes them, so ReadDocument never gets an empty chunk.
+        protected override bool ShouldCallWriteDocument(FileWriteOptions options) { return options.IncludeHistory; }
 
         // Integration with File->Save command.
         protected override void WriteDocument(RhinoDoc doc, BinaryArchiveWriter archive, FileWriteOptions options)
@@ -399,6 +400,9 @@ namespace ArenaRhino
                     }
                 }
             }
+            // Away from every slice line the hand cursor is taken off again.
+            if (currentSlice == null)
+                System.Windows.Input.Mouse.OverrideCursor = null;
         }
 
         /// <summary>Processes the slice selection and update via mouse drags.</summary>
@@ -461,10 +465,10 @@ namespace ArenaRhino
                     Transform screenToWorld = e.View.ActiveViewport.GetTransform(CoordinateSystem.Screen, CoordinateSystem.World);
                     mouseCamera.Transform(screenToWorld);
 
-                    if (currentSlice.getCurveSlice())
+                    // A curve slice follows its curve while the stored curve ID still finds it in
+                    // the view's document; otherwise it slides like an ordinary slice.
+                    if (currentSlice.getCurveSlice() && e.View.Document.Objects.Find(currentSlice.getCurveID()) != null)
                     {
-                        // A curve slice follows its curve. The cast and the lookup assume the
-                        // stored curve ID still finds a curve object in the view's document.
                         Curve currentCurve = (Curve)e.View.Document.Objects.Find(currentSlice.getCurveID()).Geometry;
                         double t;
                         currentCurve.ClosestPoint(mouseCamera, out t);

@@ -194,7 +194,7 @@ namespace ArenaRhino
                 slice.setOrigin(new double[] { viewport.CameraTarget.X, viewport.CameraTarget.Y, viewport.CameraTarget.Z });
                 slice.setNormal(new double[] { viewport.CameraDirection.X, viewport.CameraDirection.Y, viewport.CameraDirection.Z });
             }
-            getSlices().Add(slice);
+            lock (getSlices()) getSlices().Add(slice);
             setSelectedSlice(slice);
             return slice;
         }
@@ -216,12 +216,12 @@ namespace ArenaRhino
 
         /// <summary>
         /// Moves the selected curve slice one step along its curve and turns it to the curve's
-        /// perpendicular frame there.
+        /// perpendicular frame there. A slice whose curve is not in the document stays put.
         /// </summary>
         public override void sliceFollowCurve(bool forward)
         {
             Slice slice = getSelectedSlice();
-            if (slice != null && slice.getCurveSlice())
+            if (slice != null && slice.getCurveSlice() && getDocument().Objects.Find(slice.getCurveID()) != null)
             {
                 Curve curve = (Curve)getDocument().Objects.Find(slice.getCurveID()).Geometry;
                 double t;

@@ -39,8 +39,10 @@ namespace ArenaCommon.api
             // while the worker is busy.
             bgWorker.CancelAsync();
             bgWorker.WorkerReportsProgress = true;
-            // These handlers are added again on every call.
+            // The handlers are taken off before they are added, so the worker holds each once.
+            bgWorker.DoWork -= new DoWorkEventHandler(backgroundWorker1_DoWork);
             bgWorker.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
+            bgWorker.ProgressChanged -= new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
             bgWorker.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
 
             while (bgWorker.IsBusy)

@@ -1,5 +1,7 @@
 using ArenaCommon.api;
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace ArenaCommon.file
@@ -26,8 +28,8 @@ namespace ArenaCommon.file
             foreach (KPoint point in points)
             {
                 // The 8-bit intensity is mapped to 16*i - 2048. For example, 0 gives -2048 and 255
-                // gives 2032.
-                sw.WriteLine(point.x + " " + point.y + " " + point.z + " " + ((point.intensity & 0xFF) * 16 - 2048) + " " + (point.r & 0xFF) + " " + (point.g & 0xFF) + " " + (point.b & 0xFF));
+                // gives 2032. Coordinates always take a decimal point, whatever the culture.
+                sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5} {6}", point.x, point.y, point.z, (point.intensity & 0xFF) * 16 - 2048, point.r & 0xFF, point.g & 0xFF, point.b & 0xFF));
             }
         }
 

@@ -10,7 +10,8 @@ namespace ArenaCommon.plugin
     /// <summary>
     /// The host-independent part of the manager: the point clouds, slices, clips, clip groups,
     /// viewpoints and plane shader, and the work on them that needs no host. The host's manager
-    /// fills in the views, the document and the mouse.
+    /// fills in the views, the document and the mouse. The point cloud and slice lists are locked
+    /// while they change, since the display conduit's loading thread reads them.
     /// </summary>
     public abstract class PluginManagerImpl : PluginManagerInterface
     {
@@ -75,14 +76,14 @@ namespace ArenaCommon.plugin
 
             PointCloudObject pointCloud = new PointCloudObject(id, path);
             pointCloud.setEnabled(true);
-            pointClouds.Add(pointCloud);
+            lock (pointClouds) pointClouds.Add(pointCloud);
             return pointCloud;
         }
 
         public void closePointCloud(PointCloudObject pointCloud)
         {
             XStreamEngine.closePointCloud(pointCloud.getID());
-            pointClouds.Remove(pointCloud);
+            lock (pointClouds) pointClouds.Remove(pointCloud);
         }
 
         public void closeAllPointClouds()
@@ -91,7 +92,7 @@ namespace ArenaCommon.plugin
             {
                 XStreamEngine.closePointCloud(pointCloud.getID());
             }
-            pointClouds.Clear();
+            lock (pointClouds) pointClouds.Clear();
         }
 
         public bool getPointCloudsVisible()
@@ -143,7 +144,7 @@ namespace ArenaCommon.plugin
         /// </summary>
         public void removeSlice(Slice slice)
         {
-            slices.Remove(slice);
+            lock (slices) slices.Remove(slice);
             if (selectedSlice == slice)
             {
                 selectedSlice = slices.Count > 0 ? slices[slices.Count - 1] : null;
@@ -152,7 +153,7 @@ namespace ArenaCommon.plugin
 
         public void removeAllSlices()
         {
-            slices.Clear();
+            lock (slices) slices.Clear();
             selectedSlice = null;
         }
 

@@ -62,6 +62,10 @@ namespace ArenaCommon.plugin
         /// default, and it changes only when pointFuseResolution_ValueChanged parses that box.
         /// </summary>
         double pfResolution = 0.25;
+        /// <summary>
+        /// Fixed-point text for the plane shader boxes, which updatePlaneShader can parse back.
+        /// </summary>
+        private const string SHADER_FORMAT = "0.###############";
         private string pointfuseOutputFolder;
 
         private ResourceManager res_man;
@@ -401,13 +405,14 @@ namespace ArenaCommon.plugin
                         renderingCheckBox.IsChecked = manager.getPointCloudsVisible();
 
                         // Assigning these texts raises updatePlaneShader. uiBuilt is true here, so
-                        // each one parses the value back into the shader and redraws. The round
-                        // trip leaves the values unchanged apart from formatting.
-                        xTextBox.Text = "" + manager.getPlaneShader().Direction[0];
-                        yTextBox.Text = "" + manager.getPlaneShader().Direction[1];
-                        zTextBox.Text = "" + manager.getPlaneShader().Direction[2];
-                        distanceTextBox.Text = "" + manager.getPlaneShader().Distance;
-                        offsetTextBox.Text = "" + manager.getPlaneShader().Offset;
+                        // each one parses the value back into the shader and redraws. The texts
+                        // take the invariant culture and no exponent, as updatePlaneShader parses
+                        // them, so the round trip keeps the values to 15 decimal places.
+                        xTextBox.Text = manager.getPlaneShader().Direction[0].ToString(SHADER_FORMAT, CultureInfo.InvariantCulture);
+                        yTextBox.Text = manager.getPlaneShader().Direction[1].ToString(SHADER_FORMAT, CultureInfo.InvariantCulture);
+                        zTextBox.Text = manager.getPlaneShader().Direction[2].ToString(SHADER_FORMAT, CultureInfo.InvariantCulture);
+                        distanceTextBox.Text = manager.getPlaneShader().Distance.ToString(SHADER_FORMAT, CultureInfo.InvariantCulture);
+                        offsetTextBox.Text = manager.getPlaneShader().Offset.ToString(SHADER_FORMAT, CultureInfo.InvariantCulture);
                         ShaderCombo.SelectedIndex = manager.getPlaneShader().Repeat;
 
                         hueComboBox.SelectedIndex = (manager.getPlaneShader().Hue);
@@ -2492,7 +2497,10 @@ namespace ArenaCommon.plugin
 
         private void pointFuseResolution_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            pfResolution = Convert.ToDouble(resolutionTextBox.Text);
+            // An empty box or a lone '.' keeps the last resolution.
+            double resolution;
+            if (Double.TryParse(resolutionTextBox.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out resolution))
+                pfResolution = resolution;
         }
 
         private void purchaseButton_Click(object sender, RoutedEventArgs e)

@@ -177,21 +177,21 @@ namespace ArenaCommon.plugin
                 {
                     PointServer pointServer = new PointServer(server.Url);
                     string content = pointServer.getServerStringData("");
-                    // Only a response that mentions "PointClouds" is parsed. Every property name
-                    // at any depth, including "PointClouds" itself, becomes a row.
+                    // Only a response that mentions "PointClouds" is parsed. Each property name
+                    // directly inside the top-level "PointClouds" object becomes a row.
                     if (content.Contains("PointClouds"))
                     {
                         JsonTextReader reader = new JsonTextReader(new StringReader(content));
                         while (reader.Read())
                         {
-                            if (reader.TokenType.Equals(JsonToken.PropertyName))
+                            if (reader.TokenType.Equals(JsonToken.PropertyName) && reader.Depth == 2 && reader.Path.StartsWith("PointClouds"))
                                 pcItems.Add(new PCItem() { Endpoint = reader.Value.ToString() });
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    //do nothing
+                    MessageBox.Show(this, ex.Message);
                 }
             }
         }

@@ -93,8 +93,7 @@ namespace Rhino
         }
 
         // Writes the data of each loaded plug-in that asks to write into the file: its id, then
-        // the length and bytes of what its WriteDocument wrote. A plug-in that wrote nothing has
-        // no data in the file.
+        // the length and bytes of what its WriteDocument wrote, which may be none.
         public bool WriteFile(string path, FileWriteOptions options)
         {
             using (BinaryWriter file = new BinaryWriter(File.Create(path)))
@@ -102,8 +101,7 @@ namespace Rhino
                 foreach (PlugIn plugIn in PlugIn.Loaded())
                 {
                     MemoryStream data = new MemoryStream();
-                    plugIn.Write(this, data, options);
-                    if (data.Length == 0) continue;
+                    if (!plugIn.Write(this, data, options)) continue;
                     file.Write(plugIn.GetType().GUID.ToByteArray());
                     file.Write((int)data.Length);
                     file.Write(data.ToArray());

@@ -57,12 +57,13 @@ namespace Rhino.PlugIns
 
         internal void Shutdown() { OnShutdown(); }
 
-        internal void Write(RhinoDoc doc, Stream stream, FileWriteOptions options)
+        internal bool Write(RhinoDoc doc, Stream stream, FileWriteOptions options)
         {
-            if (!ShouldCallWriteDocument(options)) return;
+            if (!ShouldCallWriteDocument(options)) return false;
             BinaryArchiveWriter archive = new BinaryArchiveWriter(stream);
             WriteDocument(doc, archive, options);
             archive.Flush();
+            return true;
         }
 
         internal void Read(RhinoDoc doc, Stream stream, FileReadOptions options) { ReadDocument(doc, new BinaryArchiveReader(stream), options); }
